@@ -8,6 +8,11 @@ using JsonFx.Json;
 
 namespace Veltalia.SocialApi
 {
+	class GetVersionResponse
+	{
+		public string version;
+	}
+
 	class GetVersionRequest : RestRequest
 	{
 		#region Properties

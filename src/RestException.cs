@@ -2,6 +2,14 @@ using System;
 using System.Net;
 
 namespace Veltalia.SocialApi {
+	/// <summary>
+	/// Server error codes are cast to this; ConnectionFailure marks a request with no usable reply.
+	/// </summary>
+	public enum RestErrorCode
+	{
+		ConnectionFailure
+	}
+
 	[Serializable]
 	public class RestException : Exception
 	{

@@ -312,9 +312,9 @@ namespace Veltalia.SocialApi
 					{
 						RestErrorCode	errorCode = RestErrorCode.ConnectionFailure;
 						if (webException != null) errorCode = RestErrorCode.ConnectionFailure;
-						// Uses the WebException text when there is one, otherwise "HTTP status N".
+						// Uses the WebException text when no reply came, otherwise "HTTP status N".
 						// The result is prefixed "client: ".
-						string message = webException != null ? webException.Message : ("HTTP status " + statusCode);
+						string message = webResponse == null ? webException.Message : ("HTTP status " + statusCode);
 						throw new RestException( "client: " + message, (HttpStatusCode) statusCode, errorCode);
 					}
 				}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 
-using Newtonsoft.Json.Linq;
 using P31;
 using Stubs;
 using Xunit;

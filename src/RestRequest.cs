@@ -333,8 +333,8 @@ namespace Veltalia.SocialApi
 		#region URL Helpers
 		/// <summary>
 		/// Keeps the RFC 1738 unreserved set. A space becomes "+" and every other character becomes
-		/// "%" plus its char code in hex, so "a b&amp;c" gives "a+b%26c" and "é" gives "%E9". A
-		/// null str throws ArgumentNullException.
+		/// "%" plus each of its UTF-8 bytes in hex, so "a b&amp;c" gives "a+b%26c" and "é" gives
+		/// "%C3%A9". A null str throws ArgumentNullException.
 		/// </summary>
 		private static string UrlEncode(string str)
 		{
@@ -342,8 +342,8 @@ namespace Veltalia.SocialApi
 			string unreservedChars = String.Format( "0-9a-zA-Z{0}", Regex.Escape( "-_.!~*'()" ) );
 			return Regex.Replace(
 				str, 
-				String.Format( "[^{0}]", unreservedChars ), 
-				delegate( Match match ) { return match.Value == " " ? "+" : String.Format("%{0:X2}", Convert.ToInt32(match.Value[0]) ); }
+				String.Format( "[\\uD800-\\uDBFF][\\uDC00-\\uDFFF]|[^{0}]", unreservedChars ), 
+				delegate( Match match ) { return match.Value == " " ? "+" : String.Concat( Array.ConvertAll( Encoding.UTF8.GetBytes(match.Value), b => String.Format("%{0:X2}", b) ) ); }
 			);
 		}
 		

@@ -16,9 +16,9 @@ namespace Veltalia.SocialApi.Tests
 		public void BuildQueryStringEncodesValuesPerRfc1738()
 		{
 			RestRequest request = new GetVersionRequest();
-			Dictionary<string, string> values = new Dictionary<string, string> { { "q", "a b&c" }, { "n", "é" }, { "k", "-_.!~*'()[^]" } };
+			Dictionary<string, string> values = new Dictionary<string, string> { { "q", "a b&c" }, { "n", "é中😀" }, { "k", "-_.!~*'()[^]" } };
 
-			Assert.Equal("?q=a+b%26c&n=%E9&k=-_.!~*'()%5B%5E%5D", request.BuildQueryString(values));
+			Assert.Equal("?q=a+b%26c&n=%C3%A9%E4%B8%AD%F0%9F%98%80&k=-_.!~*'()%5B%5E%5D", request.BuildQueryString(values));
 			Assert.Equal("", request.BuildQueryString(new Dictionary<string, string>()));
 		}
 		#endregion

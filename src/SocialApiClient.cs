@@ -81,14 +81,14 @@ namespace Veltalia.SocialApi
 				Console.WriteLine(" -- " + game.gameKey + " " + game.gameName + " " + game.thisTime + " " + game.thisLevel + " " + game.otherTime + " " + game.otherLevel);
 			}
 
-			List<MergeGameOption> he = new List<MergeGameOption>();
+			List<MergeGameOption> options = new List<MergeGameOption>();
 			
 			// auto merge into the first game
 			MergeGameOption thisOption = new MergeGameOption();
 			thisOption.gameKey = gameList[0].gameKey;
 			thisOption.useOther = true;
-			he.Add (thisOption);
-			merge(he);
+			options.Add (thisOption);
+			merge(options);
 		}
 
 		/// <summary>
